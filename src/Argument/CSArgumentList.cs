@@ -2,14 +2,6 @@ using System;
 using System.Collections.Generic;
 
 namespace DotNetCoreInvoker.Argument {
-    public interface ICSArgumentList {
-        void AddArgument(ICSValue csValue);
-        ICSValue GetArgument(int index);
-        int GetCount();
-        void Reset();
-        object[] ToArray();
-    }
-
     /// <summary>
     /// Keeps arguments in the order added; that order is their position in the call.
     /// </summary>
