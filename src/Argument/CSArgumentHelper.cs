@@ -137,7 +137,7 @@ namespace DotNetCoreInvoker.Argument
             }
 
             //処理タイプ５　パラメーターが　クラスやインターフェースのとき
-            if (typePB.IsClass || typePB.IsInterface) 
+            if (typeReal.IsClass || typeReal.IsInterface) 
             {
                 // typeReal was already stripped of by-ref above, so this second strip leaves the
                 // type unchanged.
@@ -480,9 +480,9 @@ namespace DotNetCoreInvoker.Argument
                         (typConvert == System.Type.GetType("System.Nullable`1[System.UInt16]&"))
                         )
                     {
-                        // This widening goes through UInt64, so the lower clamp compares against
-                        // 0. Values above 65535 become 65535.
-                        ulong ifValue = System.Convert.ToUInt64(objValue);
+                        // Int64 is used here, as for UInt32, so that negative inputs reach the
+                        // lower clamp 0. Values above 65535 become 65535.
+                        long ifValue = System.Convert.ToInt64(objValue);
                         if (ifValue > System.UInt16.MaxValue)
                         {
                             objValue = System.UInt16.MaxValue;

@@ -321,6 +321,8 @@ namespace DotNetCoreInvoker.DotNetObject
 					}
 				}
 
+				// One value per argument the host sent; defaults padded in after them stay out.
+				Array.Resize(ref arrRefParam, arrPBParam.Length);
 				csReturn = new CSArgumentList();
 				csReturn.AddArray(arrRefParam, GetArgumentType(arrInParameters));
 				return csReturn;

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
 using DotNetCoreInvoker.Argument;
-using DotNetCoreInvoker.Argument.Deserialize;
 using DotNetCoreInvoker.Argument.Serialize;
 using Xunit;
+using static DotNetCoreInvoker.Tests.HostCalls;
 
 namespace DotNetCoreInvoker.Tests
 {
@@ -14,27 +14,12 @@ namespace DotNetCoreInvoker.Tests
     /// </summary>
     public class StreamArrayTests
     {
-        internal static ICSValue Value(object objValue, bool bIsRef = false)
+        private static ICSArgumentList RoundTrip(params ICSValue[] arrValues)
         {
-            ICSValue csValue = new CSValue();
-            csValue.SetValue(objValue);
-            csValue.SetRef(bIsRef);
-            return csValue;
-        }
-
-        internal static ICSArgumentList RoundTrip(params ICSValue[] arrValues)
-        {
-            ICSArgumentList csList = new CSArgumentList();
-            foreach (ICSValue csValue in arrValues)
-            {
-                csList.AddArgument(csValue);
-            }
-            CSArgumentListSerialize serialize = new CSArgumentListSerialize(csList);
-            Assert.Equal(1, serialize.Execute());
-            CSArgumentListDeserialize deserialize = new CSArgumentListDeserialize(serialize.GetStreamArray());
-            Assert.Equal(1, deserialize.Execute());
+            CSArgumentListSerialize serialize = HostCalls.Stream(arrValues);
+            ICSArgumentList csList = HostCalls.Read(serialize.GetStreamArray());
             GC.KeepAlive(serialize);
-            return deserialize.GetArgumentList();
+            return csList;
         }
 
         public static IEnumerable<object[]> Scalars()
@@ -136,11 +121,7 @@ namespace DotNetCoreInvoker.Tests
         [Fact]
         public void LongFrameMatchesTheFormatExampleByteForByte()
         {
-            ICSArgumentList csList = new CSArgumentList();
-            csList.AddArgument(Value(42));
-            CSArgumentListSerialize serialize = new CSArgumentListSerialize(csList);
-            Assert.Equal(1, serialize.Execute());
-
+            CSArgumentListSerialize serialize = Stream(Value(42));
             IntPtr pStreamArray = serialize.GetStreamArray();
             Assert.Equal(1, (long)Marshal.ReadIntPtr(pStreamArray));
             byte[] pBlock = new byte[70];
