@@ -85,9 +85,9 @@ namespace Sample
             return History[index];
         }
 
-        public void Freeze()
+        public void Freeze(string reason)
         {
-            throw new InvalidOperationException("Account " + Owner + " is frozen.");
+            throw new InvalidOperationException("Account " + Owner + " is frozen: " + reason + ".");
         }
 
         public Account Open(string owner)

@@ -86,6 +86,21 @@ namespace DotNetCoreInvoker.Tests
             return nResult;
         }
 
+        internal static ICSValue Get(ulong ulObject, string strProperty)
+        {
+            IntPtr pReturn = IntPtr.Zero;
+            Assert.Equal(1, Invoker.DotNetObject_GetProperty_Extern(ulObject, Text(strProperty), ref pReturn));
+            return Read(pReturn).GetArgument(0);
+        }
+
+        internal static int Set(ulong ulObject, string strProperty, ICSValue csValue)
+        {
+            CSArgumentListSerialize serialize = Stream(csValue);
+            int nResult = Invoker.DotNetObject_SetProperty_Extern(ulObject, Text(strProperty), serialize.GetStreamArray());
+            GC.KeepAlive(serialize);
+            return nResult;
+        }
+
         internal static string ErrorText(ulong ulObject)
         {
             string strErrorText = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using DotNetCoreInvoker.Argument;
@@ -16,8 +17,8 @@ namespace DotNetCoreInvoker.Tests
     {
         private static ICSArgumentList RoundTrip(params ICSValue[] arrValues)
         {
-            CSArgumentListSerialize serialize = HostCalls.Stream(arrValues);
-            ICSArgumentList csList = HostCalls.Read(serialize.GetStreamArray());
+            CSArgumentListSerialize serialize = Stream(arrValues);
+            ICSArgumentList csList = Read(serialize.GetStreamArray());
             GC.KeepAlive(serialize);
             return csList;
         }
@@ -118,20 +119,38 @@ namespace DotNetCoreInvoker.Tests
             Assert.Equal("tail", csList.GetArgument(3).GetValue());
         }
 
-        [Fact]
-        public void LongFrameMatchesTheFormatExampleByteForByte()
+        private static byte[] Bytes(string strText)
         {
-            CSArgumentListSerialize serialize = Stream(Value(42));
+            return Encoding.Unicode.GetBytes(strText);
+        }
+
+        public static IEnumerable<object[]> FormatExamples()
+        {
+            ICSValue csNullString = new CSValue();
+            csNullString.SetCSType(typeof(string));
+            yield return new object[] { Value(42), Bytes("[long         |0|0|0000000004|42]") };
+            yield return new object[] { csNullString, Bytes("[string       |0|1|0000000000|]") };
+            yield return new object[] { Value(new int?[] { 1, null, 3 }), Bytes("[long-ar1     |0|0|0000000018|3$01\u00001\u000003]") };
+            yield return new object[] { Value(new char?[] { 'a', null, 'Z' }), Bytes("[char-ar1     |0|0|0000000014|3$0a10Z]") };
+            yield return new object[] { Value(new byte[][] { new byte[] { 1, 2, 3 }, null, new byte[0] }),
+                Bytes("[blob-ar1     |0|0|0000000029|3$5%0").Concat(new byte[] { 1, 2, 3 }).Concat(Bytes("%2%1%2%0]")).ToArray() };
+            // Two-dimensional values go column by column.
+            yield return new object[] { Value(new int?[,] { { 11, 12, 13 }, { 21, null, 23 } }), Bytes("[long-ar2     |0|0|0000000050|2$3$011\u0000021\u0000012\u00001\u0000013\u0000023]") };
+        }
+
+        [Theory]
+        [MemberData(nameof(FormatExamples))]
+        public void FrameMatchesTheFormatExampleByteForByte(ICSValue csValue, byte[] pExpected)
+        {
+            CSArgumentListSerialize serialize = Stream(csValue);
             IntPtr pStreamArray = serialize.GetStreamArray();
             Assert.Equal(1, (long)Marshal.ReadIntPtr(pStreamArray));
-            byte[] pBlock = new byte[70];
+            byte[] pBlock = new byte[pExpected.Length + 4];
             Marshal.Copy(Marshal.ReadIntPtr(pStreamArray, IntPtr.Size), pBlock, 0, pBlock.Length);
             GC.KeepAlive(serialize);
 
-            byte[] pExpected = Encoding.Unicode.GetBytes("[long         |0|0|0000000004|42]");
-            Assert.Equal(66, pExpected.Length);
-            Assert.Equal(pExpected, pBlock[..66]);
-            Assert.Equal(new byte[4], pBlock[66..]);
+            Assert.Equal(pExpected, pBlock[..pExpected.Length]);
+            Assert.Equal(new byte[4], pBlock[pExpected.Length..]);
         }
     }
 }
