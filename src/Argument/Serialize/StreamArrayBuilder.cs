@@ -35,10 +35,7 @@ namespace DotNetCoreInvoker.Argument.Serialize
             {
                 if (m_nCurrentBlockLength >= SerializeProtocol.STREAM_SZIE)
                 {
-                    IntPtr pBlock = Marshal.AllocHGlobal(SerializeProtocol.STREAM_SZIE);
-                    Marshal.Copy(m_arZeroBytes, 0, pBlock, SerializeProtocol.STREAM_SZIE);
-                    m_arBlocks.Add(pBlock);
-                    m_nCurrentBlockLength = 0;
+                    AddBlock();
                 }
 
                 int nLength = Math.Min(pBytes.Length - nWritten, SerializeProtocol.STREAM_SZIE - m_nCurrentBlockLength);
@@ -57,7 +54,7 @@ namespace DotNetCoreInvoker.Argument.Serialize
             {
                 if (m_arBlocks.Count == 0)
                 {
-                    Write(new byte[1]);
+                    AddBlock();
                 }
 
                 IntPtr[] pArray = new IntPtr[m_arBlocks.Count + 1];
@@ -68,6 +65,14 @@ namespace DotNetCoreInvoker.Argument.Serialize
             }
 
             return m_pStreamArray;
+        }
+
+        private void AddBlock()
+        {
+            IntPtr pBlock = Marshal.AllocHGlobal(SerializeProtocol.STREAM_SZIE);
+            Marshal.Copy(m_arZeroBytes, 0, pBlock, SerializeProtocol.STREAM_SZIE);
+            m_arBlocks.Add(pBlock);
+            m_nCurrentBlockLength = 0;
         }
 
         /// <summary>
