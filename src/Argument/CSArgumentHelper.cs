@@ -131,7 +131,8 @@ namespace DotNetCoreInvoker.Argument
             }
 
             //处理タイプ４　パラメーターがEnumの場合は
-            if (typeReal.BaseType == typeof(System.Enum))
+            // Only a number converts to an enum; a string or other value does not match.
+            if (typeReal.BaseType == typeof(System.Enum) && IsNumber(typePB))
             { 
                 return 4;
             }
@@ -604,6 +605,12 @@ namespace DotNetCoreInvoker.Argument
                             objValue = System.Decimal.MinValue;
                         }
                         result = System.Convert.ToDecimal(objValue);
+                    }
+                    else if (typConvert.IsEnum)
+                    {
+                        // An enum's type code is numeric, so a number for an enum parameter comes
+                        // here; it becomes the member of that value.
+                        result = ConvertToEnumFromInt32(objValue, typConvert);
                     }
                     else
                     {
@@ -1518,9 +1525,9 @@ namespace DotNetCoreInvoker.Argument
                 Type conVert = typConvert;
                 if (conVert.IsByRef)
                     conVert = typConvert.GetElementType();
-                // Enum.ToObject accepts any integral value, including one with no named member. It
-                // throws ArgumentException for a non-integral value such as a String or Double.
-                result = System.Enum.ToObject(conVert, objValue);
+                // Enum.ToObject accepts any integral value, including one with no named member. A
+                // Double or other number is first rounded to an integral value.
+                result = System.Enum.ToObject(conVert, System.Convert.ToInt64(objValue));
             }
             return result;
         }

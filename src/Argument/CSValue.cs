@@ -882,10 +882,7 @@ namespace DotNetCoreInvoker.Argument
             bool bReturn = false;
             if (EnumPBValueType.eDOUBLE_TYPE == m_nPBType)
             {
-                // The value is unboxed as double before being boxed again, so the stored object
-                // must be a boxed double. Anything else stored through SetValue under this tag
-                // makes the cast throw InvalidCastException.
-                dValue = (double)m_objValue;
+                dValue = m_objValue;
                 bReturn = true;
             }
             return bReturn;

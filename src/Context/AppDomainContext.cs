@@ -35,11 +35,12 @@ namespace DotNetCoreInvoker.Context
                     if (null != m_AppDoamin)
                     {
                         strFullnameClassName = typeof(T).FullName;
-                        strAssemblyLocalName = Assembly.GetExecutingAssembly().Location;
+                        // The domain loads by assembly name, and builds the object in itself.
+                        strAssemblyLocalName = Assembly.GetExecutingAssembly().FullName;
                         tAssembly = m_AppDoamin.Load(strAssemblyLocalName);
                         if (null != tAssembly)
                         {
-                            objObject = (T)tAssembly.CreateInstance(strFullnameClassName);
+                            objObject = (T)m_AppDoamin.CreateInstanceAndUnwrap(strAssemblyLocalName, strFullnameClassName);
                         }
                     }
                 }

@@ -102,8 +102,13 @@ namespace DotNetCoreInvoker.Context
 
             // 4、传递参数列表内容
             inArgumentList = m_csArgumentListDeserialize.GetArgumentList();
+            nResult = DotNetAssembly_CreateInstance(ulHandle, strClassName, DotNetObectHandle, inArgumentList);
 
-            return DotNetAssembly_CreateInstance(ulHandle, strClassName, DotNetObectHandle, inArgumentList);
+            // 5、资源回收
+            m_csArgumentListDeserialize.Reset();
+            DotNetCoreInvoker_GarbageCollection(pArgList);
+
+            return nResult;
         }
 
         public static void DotNetAssembly_GetErrorText(ulong ulHandle, ref string strErrorText)

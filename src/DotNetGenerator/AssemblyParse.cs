@@ -290,12 +290,12 @@ namespace DotNetCoreInvoker.DotNetGenerator
 				var generaticType = type.GetGenericTypeDefinition();
 				var generaticArguments = type.GetGenericArguments();
 
-				// Removes the arity suffix from the generic name, the backtick plus its digits: 1
-				// to 9 arguments drop 2 characters, 10 to 19 drop 3. For example "Dictionary`2"
-				// becomes "Dictionary".
-				int count = generaticArguments.Length / 10 + 2;
+				// Removes the arity suffix from the generic name, the backtick plus its digits. For
+				// example "Dictionary`2" becomes "Dictionary". A type nested in a generic class has
+				// no suffix of its own and keeps its whole name.
 				string name = generaticType.Name;
-				name = name.Substring(0, name.Length - count);
+				int count = name.IndexOf('`');
+				name = (count < 0) ? name : name.Substring(0, count);
 				model.Name = name;
 				model.Namespace = generaticType.Namespace;
 				model.GenericArguments = new List<TypeModel>();

@@ -127,6 +127,7 @@ namespace DotNetCoreInvoker.DotNetObject
 
 				if (null != lpMethodInfo)
 				{
+					CSArgumentHelper.DealDefaultArgumentList(lpMethodInfo.GetParameters(), ref arrDealParameters);
 					objReturnValue = lpMethodInfo.Invoke(m_clsClass, arrDealParameters);
 				}
 			}
@@ -316,7 +317,7 @@ namespace DotNetCoreInvoker.DotNetObject
 						}
 						else if (itype == 4)
 						{
-							arrRefParam[i] = CSArgumentHelper.ConvertToEnumFromInt32(arrRefParam[i], arrPBParam.GetType());
+							arrRefParam[i] = CSArgumentHelper.ConvertToEnumFromInt32(arrRefParam[i], arrPBParam[i].GetType());
 						}
 					}
 				}

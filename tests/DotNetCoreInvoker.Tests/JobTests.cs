@@ -12,6 +12,14 @@ using Invoker = DotNetCoreInvoker.Context.DotNetCoreInvoker;
 namespace DotNetCoreInvoker.Tests
 {
     /// <summary>
+    /// Counts as generic for the type nested in it, whose own name has no arity suffix.
+    /// </summary>
+    public class Shelf<T>
+    {
+        public class A { }
+    }
+
+    /// <summary>
     /// One test a job of ../shared/JOBS.md, through the _Extern entry points on example/Sample.
     /// </summary>
     public class JobTests
@@ -175,6 +183,12 @@ namespace DotNetCoreInvoker.Tests
             Assert.Contains("<Name>TryWithdraw</Name>", strXml);
             Assert.Contains("<Name>History</Name>", strXml);
             Assert.Contains("<Name>BalanceChanged</Name>", strXml);
+
+            ulGenerator = Invoker.DotNetGenerator_Create_Extern();
+            Assert.Equal(1, Invoker.DotNetGenerator_Load_Extern(ulGenerator, Text(typeof(Shelf<>).Assembly.Location)));
+            strXml = Invoker.DotNetGenerator_GetAssemblyInfo_Extern(ulGenerator);
+            Invoker.DotNetGenerator_Destroy_Extern(ulGenerator);
+            Assert.Contains("<Name>A&lt;T&gt;</Name>", strXml);
         }
 
         [Fact]

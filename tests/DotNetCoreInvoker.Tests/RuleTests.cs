@@ -19,6 +19,8 @@ namespace DotNetCoreInvoker.Tests
         public string Pick(int i) { return "int"; }
         public string Describe(string s) { return "string " + s; }
         public string Describe(object o) { return "object " + o; }
+        public string Day(DayOfWeek d) { return d.ToString(); }
+        public string Day(object o) { return "object " + o; }
         public short Small(short s) { return s; }
         public int Narrow(ushort u) { return u; }
         public uint Unsigned(uint u) { return u; }
@@ -50,6 +52,9 @@ namespace DotNetCoreInvoker.Tests
         [InlineData("Describe", "x", "string x")]
         // A number matches an object parameter, not a string one.
         [InlineData("Describe", 7, "object 7")]
+        // A number of another width becomes the enum's member; a string passes the enum over.
+        [InlineData("Day", 2L, "Tuesday")]
+        [InlineData("Day", "x", "object x")]
         public void OverloadsMatchExactBeforeFuzzy(string strMethod, object objArgument, string strExpected)
         {
             Assert.Equal(strExpected, Call(strMethod, Value(objArgument)));
@@ -88,6 +93,7 @@ namespace DotNetCoreInvoker.Tests
         [Theory]
         [InlineData("Twice", 21, "42")]
         [InlineData("NextDay", 1, "2")]
+        [InlineData("NextDay", 1.0, "2")]
         [InlineData("Fill", null, "filled")]
         public void RefValuesComeBackAsTheHostSentThem(string strMethod, object objArgument, string strExpected)
         {
