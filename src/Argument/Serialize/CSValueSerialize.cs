@@ -197,20 +197,12 @@ namespace DotNetCoreInvoker.Argument.Serialize
             return Convert.ToString(pValue, CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// A byte?[] holder goes through the argument converter, which makes a null element 0.
+        /// </summary>
         private static byte[] ToBytes(object pValue)
         {
-            byte?[] pNullableBytes = pValue as byte?[];
-            if (null == pNullableBytes)
-            {
-                return (byte[])pValue;
-            }
-
-            byte[] pBytes = new byte[pNullableBytes.Length];
-            for (int nIndex = 0; nIndex < pBytes.Length; nIndex++)
-            {
-                pBytes[nIndex] = pNullableBytes[nIndex] ?? 0;
-            }
-            return pBytes;
+            return (pValue as byte[]) ?? (byte[])CSArgumentHelper.ConvertToArrayObjectFromArrayObject(pValue, typeof(byte[]));
         }
 
         private static void WriteText(MemoryStream pBody, string strText)
