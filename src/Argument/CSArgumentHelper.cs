@@ -288,7 +288,7 @@ namespace DotNetCoreInvoker.Argument
         /// <param name="arrParam"></param>
         /// <param name="bExact"></param>
         /// <returns></returns>
-        public static bool ArguemntListIsMatch(ParameterInfo[] arrRealParam, object[] arrParam, bool bExact)
+        public static bool ArgumentListIsMatch(ParameterInfo[] arrRealParam, object[] arrParam, bool bExact)
         {
             // A method matches only if it has at least as many parameters as there are arguments.
             // Extra arguments always fail the match.
@@ -361,7 +361,7 @@ namespace DotNetCoreInvoker.Argument
             for (int i = 0; i < arrParam.Length; i++)
             {
                 // arrRealParam must have at least arrParam.Length entries, otherwise this indexing
-                // throws. ArguemntListIsMatch guarantees that before the call.
+                // throws. ArgumentListIsMatch guarantees that before the call.
                 ParameterInfo typParam = arrRealParam[i];
                 object objArg = arrParam[i];
                 if (!(objArg is null))

@@ -59,7 +59,7 @@ namespace DotNetCoreInvoker.DotNetAssembly
                 // A constructor whose parameter count equals the argument count wins at once;
                 // otherwise the first matching one is kept, which relies on it taking default
                 // values for the extra parameters.
-                if (CSArgumentHelper.ArguemntListIsMatch(arrParameterInfo, arrParam, true))
+                if (CSArgumentHelper.ArgumentListIsMatch(arrParameterInfo, arrParam, true))
                 {
                     if (arrParameterInfo.Length == arrParam.Length)
                     {
@@ -92,7 +92,7 @@ namespace DotNetCoreInvoker.DotNetAssembly
             foreach (ConstructorInfo currentMethod in m_arrAllConstructors)
             {
                 ParameterInfo[] arrParameterInfo = currentMethod.GetParameters();
-                if (CSArgumentHelper.ArguemntListIsMatch(arrParameterInfo, arrParam, false))
+                if (CSArgumentHelper.ArgumentListIsMatch(arrParameterInfo, arrParam, false))
                 {
                     if (arrParameterInfo.Length == arrParam.Length)
                     {

@@ -12,7 +12,7 @@ namespace DotNetCoreInvoker.DotNetObject
 	public class Method
 	{
 		private object m_clsClass;
-		private MethodInfo[] m_allMehods;
+		private MethodInfo[] m_allMethods;
 		private MethodInfo m_CurrentInvokerMethod = null;
 
 		public Method(object objClass)
@@ -21,7 +21,7 @@ namespace DotNetCoreInvoker.DotNetObject
 			if (m_clsClass != null)
 			{
 				Type t = m_clsClass.GetType();
-				m_allMehods = t.GetMethods();
+				m_allMethods = t.GetMethods();
 			}
 			m_CurrentInvokerMethod = null;
 		}
@@ -39,7 +39,7 @@ namespace DotNetCoreInvoker.DotNetObject
 			object[] arrOutParameters = null;
 			object objReturnValue = null;
 
-			if (m_clsClass == null || m_allMehods == null || inArgumentList == null)
+			if (m_clsClass == null || m_allMethods == null || inArgumentList == null)
 			{
 				iReturnIndex = -5;
 				return iReturnIndex;
@@ -54,7 +54,7 @@ namespace DotNetCoreInvoker.DotNetObject
 				{
 					// Out and ref values are read back from the argument array after the call, so
 					// they are only returned when a method actually ran.
-					outArgumentList = DealReferenceArugement(arrInParameters, arrOutParameters, inArgumentList);
+					outArgumentList = DealReferenceArgument(arrInParameters, arrOutParameters, inArgumentList);
 
 					//将reftype类型参数设置为blob类型
 					DealBlobType(inArgumentList, ref outArgumentList);
@@ -77,7 +77,7 @@ namespace DotNetCoreInvoker.DotNetObject
 		private int InvokeRealMethod(string strMethodName, object[] arrInParameters, ref object[] arrOutParameters, ref object objReturnValue)
 		{
 			int iReturnValue = 1;
-			bool bIsFund = false;
+			bool bIsFound = false;
 
 			MethodInfo lpMethodInfo = null;
 			object[] arrDealParameters = null;
@@ -104,11 +104,11 @@ namespace DotNetCoreInvoker.DotNetObject
 			{
 				// Last resort: a name match alone, preferring one whose parameter count equals the
 				// argument count, otherwise the first overload of that name.
-				foreach (MethodInfo method in m_allMehods)
+				foreach (MethodInfo method in m_allMethods)
 				{
 					if (strMethodName.Equals(method.Name, StringComparison.OrdinalIgnoreCase))
 					{
-						bIsFund = true;
+						bIsFound = true;
 						//将参数数组进行复制，供根据方法参数个数调整参数个数使用。
 						arrDealParameters = (object[])arrInParameters.Clone();
 
@@ -141,7 +141,7 @@ namespace DotNetCoreInvoker.DotNetObject
 			{
 				// A name match that still fails leaves the status at 1, so only an unknown name
 				// yields -9.
-				if (!bIsFund)
+				if (!bIsFound)
 				{
 					iReturnValue = -9;
 				}
@@ -183,13 +183,13 @@ namespace DotNetCoreInvoker.DotNetObject
 			//将参数数组进行复制，供根据方法参数个数调整参数个数使用。
 			arrOutParam = (object[])arrInParam.Clone();
 
-			foreach (MethodInfo method in m_allMehods)
+			foreach (MethodInfo method in m_allMethods)
 			{
                 if (strMethodName.Equals(method.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     ParameterInfo[] mInfo = method.GetParameters();
 
-                    if (CSArgumentHelper.ArguemntListIsMatch(mInfo, arrOutParam, true))
+                    if (CSArgumentHelper.ArgumentListIsMatch(mInfo, arrOutParam, true))
                     {
                         //方法名称和参数个数完全匹配
                         if (mInfo.Length == arrOutParam.Length)
@@ -232,13 +232,13 @@ namespace DotNetCoreInvoker.DotNetObject
 			//将参数数组进行复制，供根据方法参数个数调整参数个数使用。
 			arrOutParam = (object[])arrInParam.Clone();
 
-			foreach (MethodInfo method in m_allMehods)
+			foreach (MethodInfo method in m_allMethods)
 			{
                 if (strMethodName.Equals(method.Name, StringComparison.OrdinalIgnoreCase))
                 {
                     ParameterInfo[] mInfo = method.GetParameters();
 
-                    if (CSArgumentHelper.ArguemntListIsMatch(mInfo, arrOutParam, false))
+                    if (CSArgumentHelper.ArgumentListIsMatch(mInfo, arrOutParam, false))
                     {
                         //方法名称和参数个数完全匹配
                         if (mInfo.Length == arrOutParam.Length)
@@ -282,7 +282,7 @@ namespace DotNetCoreInvoker.DotNetObject
 			return csValue;
 		}
 
-		private ICSArgumentList DealReferenceArugement(object[] arrPBParam, object[] arrRefParam, ICSArgumentList arrInParameters)
+		private ICSArgumentList DealReferenceArgument(object[] arrPBParam, object[] arrRefParam, ICSArgumentList arrInParameters)
 		{
 			ICSArgumentList csReturn = null;
 
