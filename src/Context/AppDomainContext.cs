@@ -10,7 +10,7 @@ namespace DotNetCoreInvoker.Context
     internal class AppDomainContext
     {
         private static AppDomainContext m_instance = new AppDomainContext();
-        private AppDomain m_AppDoamin;
+        private AppDomain m_AppDomain;
         private static string m_strAppDomainName = "CustomDomain";
 
         public static AppDomainContext GetInstance()
@@ -32,15 +32,15 @@ namespace DotNetCoreInvoker.Context
                 try
                 {
                     InitAppDomain();
-                    if (null != m_AppDoamin)
+                    if (null != m_AppDomain)
                     {
                         strFullnameClassName = typeof(T).FullName;
                         // The domain loads by assembly name, and builds the object in itself.
                         strAssemblyLocalName = Assembly.GetExecutingAssembly().FullName;
-                        tAssembly = m_AppDoamin.Load(strAssemblyLocalName);
+                        tAssembly = m_AppDomain.Load(strAssemblyLocalName);
                         if (null != tAssembly)
                         {
-                            objObject = (T)m_AppDoamin.CreateInstanceAndUnwrap(strAssemblyLocalName, strFullnameClassName);
+                            objObject = (T)m_AppDomain.CreateInstanceAndUnwrap(strAssemblyLocalName, strFullnameClassName);
                         }
                     }
                 }
@@ -58,15 +58,15 @@ namespace DotNetCoreInvoker.Context
         {
             try
             {
-                if (null != m_AppDoamin)
+                if (null != m_AppDomain)
                 {
-                    AppDomain.Unload(m_AppDoamin);
-                    m_AppDoamin = null;
+                    AppDomain.Unload(m_AppDomain);
+                    m_AppDomain = null;
                 }
             }
             catch (Exception )
             {
-                m_AppDoamin = null;
+                m_AppDomain = null;
             }
         }
 
@@ -104,15 +104,15 @@ namespace DotNetCoreInvoker.Context
 
         private AppDomainContext()
         {
-            m_AppDoamin = null;
+            m_AppDomain = null;
         }
         private void InitAppDomain()
         {
             try
             {
-                if (null == m_AppDoamin)
+                if (null == m_AppDomain)
                 {
-                    m_AppDoamin = AppDomain.CreateDomain(m_strAppDomainName);
+                    m_AppDomain = AppDomain.CreateDomain(m_strAppDomainName);
                     // The resolve handler is attached only when the domain is first created, so it
                     // is never added twice.
                     AppDomain.CurrentDomain.AssemblyResolve += m_LoadEventHandler;
