@@ -11,11 +11,11 @@ namespace DotNetCoreInvoker.Common
         //
         // Summary:
         //     流大小（1048576字节）
-        public const int STREAM_SZIE = 1048576;
+        public const int STREAM_SIZE = 1048576;
         //
         // Summary:
         //     分割符大小（2字节）
-        public const int SEPARATOR_SZIE = 2;
+        public const int SEPARATOR_SIZE = 2;
         //
         // Summary:
         //     类型大小（26字节）

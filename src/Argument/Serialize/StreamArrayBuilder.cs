@@ -6,7 +6,7 @@ using DotNetCoreInvoker.Common;
 namespace DotNetCoreInvoker.Argument.Serialize
 {
     /// <summary>
-    /// Collects written bytes into zero-filled native blocks of STREAM_SZIE bytes and hands them
+    /// Collects written bytes into zero-filled native blocks of STREAM_SIZE bytes and hands them
     /// out as a pointer table whose entry 0 is the block count, the layout StreamArrayParser.Load
     /// reads. Everything stays allocated until Reset.
     /// </summary>
@@ -15,12 +15,12 @@ namespace DotNetCoreInvoker.Argument.Serialize
         private List<IntPtr> m_arBlocks;
         private int m_nCurrentBlockLength;
         private IntPtr m_pStreamArray;
-        private static readonly byte[] m_arZeroBytes = new byte[SerializeProtocol.STREAM_SZIE];
+        private static readonly byte[] m_arZeroBytes = new byte[SerializeProtocol.STREAM_SIZE];
 
         public StreamArrayBuilder()
         {
             m_arBlocks = new List<IntPtr>();
-            m_nCurrentBlockLength = SerializeProtocol.STREAM_SZIE;
+            m_nCurrentBlockLength = SerializeProtocol.STREAM_SIZE;
             m_pStreamArray = IntPtr.Zero;
         }
 
@@ -33,12 +33,12 @@ namespace DotNetCoreInvoker.Argument.Serialize
             int nWritten = 0;
             while (nWritten < pBytes.Length)
             {
-                if (m_nCurrentBlockLength >= SerializeProtocol.STREAM_SZIE)
+                if (m_nCurrentBlockLength >= SerializeProtocol.STREAM_SIZE)
                 {
                     AddBlock();
                 }
 
-                int nLength = Math.Min(pBytes.Length - nWritten, SerializeProtocol.STREAM_SZIE - m_nCurrentBlockLength);
+                int nLength = Math.Min(pBytes.Length - nWritten, SerializeProtocol.STREAM_SIZE - m_nCurrentBlockLength);
                 Marshal.Copy(pBytes, nWritten, m_arBlocks[m_arBlocks.Count - 1] + m_nCurrentBlockLength, nLength);
                 m_nCurrentBlockLength += nLength;
                 nWritten += nLength;
@@ -69,8 +69,8 @@ namespace DotNetCoreInvoker.Argument.Serialize
 
         private void AddBlock()
         {
-            IntPtr pBlock = Marshal.AllocHGlobal(SerializeProtocol.STREAM_SZIE);
-            Marshal.Copy(m_arZeroBytes, 0, pBlock, SerializeProtocol.STREAM_SZIE);
+            IntPtr pBlock = Marshal.AllocHGlobal(SerializeProtocol.STREAM_SIZE);
+            Marshal.Copy(m_arZeroBytes, 0, pBlock, SerializeProtocol.STREAM_SIZE);
             m_arBlocks.Add(pBlock);
             m_nCurrentBlockLength = 0;
         }
@@ -91,7 +91,7 @@ namespace DotNetCoreInvoker.Argument.Serialize
                 Marshal.FreeHGlobal(pBlock);
             }
             m_arBlocks.Clear();
-            m_nCurrentBlockLength = SerializeProtocol.STREAM_SZIE;
+            m_nCurrentBlockLength = SerializeProtocol.STREAM_SIZE;
         }
     }
 }
