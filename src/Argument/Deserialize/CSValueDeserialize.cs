@@ -133,58 +133,58 @@ namespace DotNetCoreInvoker.Argument.Deserialize
         /// </summary>
         Boolean OnDeserializeValueHead()
         {
-            Byte[] pBytes = new Byte[26];
-            m_pStreamArrayParser.ParseToBytes(26, ref pBytes);
+            Byte[] pBytes = new Byte[SerializeProtocol.TYPE_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.TYPE_SIZE, ref pBytes);
             string pType = Encoding.Unicode.GetString(pBytes);
             if (false == Set_PBType_IsArray_Dimensional(pType))
             {
                 return false;
             }
 
-            pBytes = new Byte[2];
-            m_pStreamArrayParser.ParseToBytes(2, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.SEPARATOR_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.SEPARATOR_SIZE, ref pBytes);
             if (("|").CompareTo(Encoding.Unicode.GetString(pBytes)) != 0)
             {
                 return false;
             }
 
             //IsRef....
-            pBytes = new Byte[2];
-            m_pStreamArrayParser.ParseToBytes(2, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.REF_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.REF_SIZE, ref pBytes);
             string pRef = Encoding.Unicode.GetString(pBytes);
             m_bIsRef = (Int32.Parse(pRef, CultureInfo.InvariantCulture) != 0);
 
-            pBytes = new Byte[2];
-            m_pStreamArrayParser.ParseToBytes(2, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.SEPARATOR_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.SEPARATOR_SIZE, ref pBytes);
             if (("|").CompareTo(Encoding.Unicode.GetString(pBytes)) != 0)
             {
                 return false;
             }
 
             //IsNull....
-            pBytes = new Byte[2];
-            m_pStreamArrayParser.ParseToBytes(2, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.NULL_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.NULL_SIZE, ref pBytes);
             string pNull = Encoding.Unicode.GetString(pBytes);
             m_bIsNull = (Int32.Parse(pNull, CultureInfo.InvariantCulture) != 0);
 
-            pBytes = new Byte[2];
-            m_pStreamArrayParser.ParseToBytes(2, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.SEPARATOR_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.SEPARATOR_SIZE, ref pBytes);
             if (("|").CompareTo(Encoding.Unicode.GetString(pBytes)) != 0)
             {
                 return false;
             }
 
             //Len...
-            pBytes = new Byte[20];
-            m_pStreamArrayParser.ParseToBytes(20, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.LEN_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.LEN_SIZE, ref pBytes);
             string pLen = Encoding.Unicode.GetString(pBytes);
             // m_nLen is the byte length of the body between the header and the closing "]".
             // Scalars read exactly this many bytes, and the array readers derive their content
             // length from it.
             m_nLen = Int32.Parse(pLen, CultureInfo.InvariantCulture);
 
-            pBytes = new Byte[2];
-            m_pStreamArrayParser.ParseToBytes(2, ref pBytes);
+            pBytes = new Byte[SerializeProtocol.SEPARATOR_SIZE];
+            m_pStreamArrayParser.ParseToBytes(SerializeProtocol.SEPARATOR_SIZE, ref pBytes);
             if (("|").CompareTo(Encoding.Unicode.GetString(pBytes)) != 0)
             {
                 return false;

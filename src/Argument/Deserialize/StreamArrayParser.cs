@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Text;
+using DotNetCoreInvoker.Common;
 
 namespace DotNetCoreInvoker.Argument.Deserialize
 {
@@ -58,8 +59,8 @@ namespace DotNetCoreInvoker.Argument.Deserialize
             Marshal.Copy(pStreamArray, pArray, 0, nSize);
             for (var i = 1; i < nSize; i++)
             {
-                var pBytes = new byte[1048576];
-                Marshal.Copy(pArray[i], pBytes, 0, 1048576);
+                var pBytes = new byte[SerializeProtocol.STREAM_SIZE];
+                Marshal.Copy(pArray[i], pBytes, 0, SerializeProtocol.STREAM_SIZE);
                 m_arStreamArray.Add(pBytes);
             }
         }
@@ -76,7 +77,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
                 return true;
             }
 
-            if (m_nCurrentStreamIndex + 1 == m_arStreamArray.Count && m_nCurrentStreamParsedLength >= 1048576)
+            if (m_nCurrentStreamIndex + 1 == m_arStreamArray.Count && m_nCurrentStreamParsedLength >= SerializeProtocol.STREAM_SIZE)
             {
                 m_stringInfo.DeleteBuffer();
                 return true;
@@ -91,7 +92,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
         /// </summary>
         public bool IsRemainedZeroOrEnd()
         {
-            if (m_nCurrentStreamParsedLength >= 1048576)
+            if (m_nCurrentStreamParsedLength >= SerializeProtocol.STREAM_SIZE)
             {
                 m_stringInfo.DeleteBuffer();
                 return true;
@@ -119,14 +120,14 @@ namespace DotNetCoreInvoker.Argument.Deserialize
             while (nSize > 0 && nTotalRetrievedLength < nSize && !IsParsedEnd())
             {
                 // A finished block moves the cursor to offset 0 of the next block before reading.
-                if ((1048576 - m_nCurrentStreamParsedLength) <= 0)
+                if ((SerializeProtocol.STREAM_SIZE - m_nCurrentStreamParsedLength) <= 0)
                 {
                     m_nCurrentStreamIndex++;
                     m_nCurrentStreamParsedLength = 0;
                 }
 
                 var pCurrentStreamBuffer = m_arStreamArray[m_nCurrentStreamIndex];
-                nRetrievedLength = 1048576 - m_nCurrentStreamParsedLength;
+                nRetrievedLength = SerializeProtocol.STREAM_SIZE - m_nCurrentStreamParsedLength;
 
                 // Clamps to what is still wanted, e.g. 10 bytes left in the block but 4 wanted
                 // copies 4.
@@ -164,7 +165,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
             while (!IsParsedEnd())
             {
                 nLoopCount = nLoopCount + 1;
-                if ((1048576 - m_nCurrentStreamParsedLength) <= 0)
+                if ((SerializeProtocol.STREAM_SIZE - m_nCurrentStreamParsedLength) <= 0)
                 {
                     m_nCurrentStreamIndex++;
                     m_nCurrentStreamParsedLength = 0;
@@ -177,9 +178,9 @@ namespace DotNetCoreInvoker.Argument.Deserialize
                 // Only the first segment starts mid-block. Later segments start at offset 0 of
                 // their block.
                 pItem.nStartPos = (nLoopCount == 1 ? m_nCurrentStreamParsedLength : 0);
-                pItem.nEndPos = 1048575;
+                pItem.nEndPos = SerializeProtocol.STREAM_SIZE - 1;
 
-                while (m_nCurrentStreamParsedLength + 2 <= 1048576)
+                while (m_nCurrentStreamParsedLength + 2 <= SerializeProtocol.STREAM_SIZE)
                 {
                     m_nCurrentStreamParsedLength += 2;
                     if (nByte1 == pTempBuffer[m_nCurrentStreamParsedLength - 2] && nByte2 == pTempBuffer[m_nCurrentStreamParsedLength - 1])
@@ -203,7 +204,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
                     if (m_nCurrentStreamIndex < m_arStreamArray.Count)
                     {
                         var pNextStreamBuffer = m_arStreamArray[m_nCurrentStreamIndex];
-                        if (nByte1 == pTempBuffer[1048575] && nByte2 == pNextStreamBuffer[0])
+                        if (nByte1 == pTempBuffer[SerializeProtocol.STREAM_SIZE - 1] && nByte2 == pNextStreamBuffer[0])
                         {
                             // The terminator's second byte sits at offset 0 of the next block and
                             // is not copied into any segment. Only its length is counted, and it
