@@ -67,11 +67,11 @@ namespace DotNetCoreInvoker.Context
         /// DotNetObject_Create and is filled in by the assembly, so create the object before
         /// calling this.
         /// </summary>
-        public static int DotNetAssembly_CreateInstance(ulong ulHandle, string strClassName, ulong ulObectHandle, ICSArgumentList inArgumentList)
+        public static int DotNetAssembly_CreateInstance(ulong ulHandle, string strClassName, ulong ulObjectHandle, ICSArgumentList inArgumentList)
         {
             int nRet = -1;
             DotNetAssemblyReal dotNetAssembly = (DotNetAssemblyReal)RealInstanceManager.Get(ulHandle);
-            DotNetObjectReal dotNetObject = (DotNetObjectReal)RealInstanceManager.Get(ulObectHandle);
+            DotNetObjectReal dotNetObject = (DotNetObjectReal)RealInstanceManager.Get(ulObjectHandle);
             if (dotNetAssembly != null && dotNetObject != null)
             {
                 nRet = dotNetAssembly.CreateInstance(strClassName, dotNetObject, inArgumentList);                
@@ -81,7 +81,7 @@ namespace DotNetCoreInvoker.Context
         }
 
         //20220116 外部函数
-        public static int DotNetAssembly_CreateInstance_Extern(ulong ulHandle, IntPtr pClassName, ulong DotNetObectHandle, IntPtr pArgList)
+        public static int DotNetAssembly_CreateInstance_Extern(ulong ulHandle, IntPtr pClassName, ulong ulObjectHandle, IntPtr pArgList)
         {
             // Any result other than 1 from deserialization is passed straight back to the caller
             // as the error code.
@@ -102,7 +102,7 @@ namespace DotNetCoreInvoker.Context
 
             // 4、传递参数列表内容
             inArgumentList = m_csArgumentListDeserialize.GetArgumentList();
-            nResult = DotNetAssembly_CreateInstance(ulHandle, strClassName, DotNetObectHandle, inArgumentList);
+            nResult = DotNetAssembly_CreateInstance(ulHandle, strClassName, ulObjectHandle, inArgumentList);
 
             // 5、资源回收
             m_csArgumentListDeserialize.Reset();
@@ -305,7 +305,7 @@ namespace DotNetCoreInvoker.Context
         {
             int nResult = -1;
             string strPropertyName = null;
-            ICSValue csVaue = null;
+            ICSValue csValue = null;
 
             // 1、获取属性名
             strPropertyName = Marshal.PtrToStringUni(pPropertyName);
@@ -322,8 +322,8 @@ namespace DotNetCoreInvoker.Context
             }
 
             // 4、传递参数列表内容
-            csVaue = m_csArgumentListDeserialize.GetArgumentList().GetArgument(0);
-            nResult = DotNetObject_SetProperty(ulHandle, strPropertyName, csVaue);
+            csValue = m_csArgumentListDeserialize.GetArgumentList().GetArgument(0);
+            nResult = DotNetObject_SetProperty(ulHandle, strPropertyName, csValue);
 
             // 5、资源回收
             m_csArgumentListDeserialize.Reset();            
@@ -393,7 +393,7 @@ namespace DotNetCoreInvoker.Context
         {
             int nResult = -1;
             string strPropertyName = null;
-            ICSValue csVaue = null;
+            ICSValue csValue = null;
 
             // 1、获取属性名
             strPropertyName = Marshal.PtrToStringUni(pPropertyName);
@@ -410,8 +410,8 @@ namespace DotNetCoreInvoker.Context
             }
 
             // 4、传递参数列表内容
-            csVaue = m_csArgumentListDeserialize.GetArgumentList().GetArgument(0);
-            nResult = DotNetObject_SetOneDimensionalArrayProperty(ulHandle, strPropertyName, nIndex, csVaue);
+            csValue = m_csArgumentListDeserialize.GetArgumentList().GetArgument(0);
+            nResult = DotNetObject_SetOneDimensionalArrayProperty(ulHandle, strPropertyName, nIndex, csValue);
 
             // 5、资源回收
             m_csArgumentListDeserialize.Reset();            
@@ -479,7 +479,7 @@ namespace DotNetCoreInvoker.Context
         {
             int nResult = -1;
             string strPropertyName = null;
-            ICSValue csVaue = null;
+            ICSValue csValue = null;
 
             // 1、获取属性名
             strPropertyName = Marshal.PtrToStringUni(pPropertyName);
@@ -496,8 +496,8 @@ namespace DotNetCoreInvoker.Context
             }
 
             // 4、传递参数列表内容
-            csVaue = m_csArgumentListDeserialize.GetArgumentList().GetArgument(0);
-            nResult = DotNetObject_SetTwoDimensionalArrayProperty(ulHandle, strPropertyName, nFirstIndex, nSecondIndex, csVaue);
+            csValue = m_csArgumentListDeserialize.GetArgumentList().GetArgument(0);
+            nResult = DotNetObject_SetTwoDimensionalArrayProperty(ulHandle, strPropertyName, nFirstIndex, nSecondIndex, csValue);
 
             // 5、资源回收
             m_csArgumentListDeserialize.Reset();            
