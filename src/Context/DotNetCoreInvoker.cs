@@ -609,10 +609,10 @@ namespace DotNetCoreInvoker.Context
         /// All serializers and lists are single static instances shared by every handle and thread,
         /// which is why each _Extern call resets them before reuse.
         /// </summary>
-        private static CSArgumentListSerialize m_csArgumentListSerialize = new CSArgumentListSerialize((ICSArgumentList)null);
+        private static CSArgumentListSerialize m_csArgumentListSerialize = new CSArgumentListSerialize(null);
         private static CSArgumentListDeserialize m_csArgumentListDeserialize = new CSArgumentListDeserialize(IntPtr.Zero);
 
-        private static CSArgumentListSerialize m_csReturnValueSerialize = new CSArgumentListSerialize((ICSArgumentList)null);
+        private static CSArgumentListSerialize m_csReturnValueSerialize = new CSArgumentListSerialize(null);
         private static ICSArgumentList m_csReturnValueList = new CSArgumentList();
         private static ICSValue m_csReturnValue = new CSValue();
 
