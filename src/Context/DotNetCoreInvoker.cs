@@ -635,9 +635,7 @@ namespace DotNetCoreInvoker.Context
 
         public static void DotNetGenerator_Destroy_Extern(ulong ulHandle)
         {
-            // Calls the assembly destroy wrapper, which removes the handle from the same shared
-            // table, so the generator is still removed.
-            DotNetAssembly_Destroy(ulHandle);
+            DotNetGenerator_Destroy(ulHandle);
         }
 
         public static int DotNetGenerator_Load(ulong ulHandle, string strAssemblyPath)
