@@ -276,8 +276,8 @@ namespace DotNetCoreInvoker.DotNetObject
 		private ICSValue DealReturnValue(object objValue, Type tType)
 		{
 			CSValue csValue = new CSValue();
-			((ICSValue)csValue).SetCSType(tType);
-			((ICSValue)csValue).SetValue(objValue);
+			csValue.SetCSType(tType);
+			csValue.SetValue(objValue);
 
 			return csValue;
 		}

@@ -225,7 +225,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
             // A count field of zero length gives zero elements, so the element array is created
             // empty and no elements are read.
             nCurLen = m_pStreamArrayParser.ParseToString(36, 0, ref pCount);
-            m_nElementCount = (uint)(nCurLen > 0 ? UInt32.Parse(pCount, CultureInfo.InvariantCulture) : 0);
+            m_nElementCount = nCurLen > 0 ? UInt32.Parse(pCount, CultureInfo.InvariantCulture) : 0;
             nContentLength = m_nLen - nCurLen - 2;
 
             if (EnumPBValueType.eBINARY_TYPE == m_nPBType)
@@ -256,11 +256,11 @@ namespace DotNetCoreInvoker.Argument.Deserialize
             Int32 nCurLen = 0;
 
             nCurLen = m_pStreamArrayParser.ParseToString(36, 0, ref pCount);
-            m_nRows = (uint)(nCurLen > 0 ? UInt32.Parse(pCount, CultureInfo.InvariantCulture) : 0);
+            m_nRows = nCurLen > 0 ? UInt32.Parse(pCount, CultureInfo.InvariantCulture) : 0;
             nContentLength = m_nLen - nCurLen - 2;
 
             nCurLen = m_pStreamArrayParser.ParseToString(36, 0, ref pCount);
-            m_nCols = (uint)(nCurLen > 0 ? UInt32.Parse(pCount, CultureInfo.InvariantCulture) : 0);
+            m_nCols = nCurLen > 0 ? UInt32.Parse(pCount, CultureInfo.InvariantCulture) : 0;
             nContentLength = nContentLength - nCurLen - 2;
 
             // The product is computed in uint, so very large row and column counts wrap around
