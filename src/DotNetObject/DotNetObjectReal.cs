@@ -299,7 +299,7 @@ namespace DotNetCoreInvoker.DotNetObject
 		{
 			if (m_strErrorText != null && m_strErrorText.Length > 0)
 			{
-				ppErrorText = m_strErrorText.ToString();
+				ppErrorText = m_strErrorText;
 			}
 			else
 			{
@@ -316,7 +316,7 @@ namespace DotNetCoreInvoker.DotNetObject
 		{
 			if (m_strAssemblyPath != null && m_strAssemblyPath.Length > 0)
 			{
-				strAssemblyPath = m_strAssemblyPath.ToString();
+				strAssemblyPath = m_strAssemblyPath;
 			}
 			else
 			{
@@ -333,7 +333,7 @@ namespace DotNetCoreInvoker.DotNetObject
 		{
 			if (m_strClassName != null && m_strClassName.Length > 0)
 			{
-				ppClassName = m_strClassName.ToString();
+				ppClassName = m_strClassName;
 			}
 			else
 			{
