@@ -159,7 +159,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
 
             // An odd start offset means code units straddle block boundaries, so the last byte of
             // one block pairs with the first of the next.
-            bool bIsStartPosIsFirstIndexOfStream = (m_nCurrentStreamParsedLength % 2 == 1);
+            bool bIsStartPosOdd = (m_nCurrentStreamParsedLength % 2 == 1);
 
             m_stringInfo.Reset();
             while (!IsParsedEnd())
@@ -197,7 +197,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
 
                 // With an odd alignment the scan stops one byte short of the block end. The pair
                 // split across blocks is checked here, and the next block resumes at offset 1.
-                if (m_stringInfo.IsSearchedChar() == false && !IsParsedEnd() && bIsStartPosIsFirstIndexOfStream == true)
+                if (m_stringInfo.IsSearchedChar() == false && !IsParsedEnd() && bIsStartPosOdd == true)
                 {
                     m_nCurrentStreamIndex++;
                     m_nCurrentStreamParsedLength = 1;
@@ -260,7 +260,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
         List<Item> m_arItems;
         int m_nCount;
         int m_nBufferLength;
-        byte[] m_pBufffer;
+        byte[] m_pBuffer;
         int m_nBufferSize;
         bool m_bIsSearchedChar;
         public StringInfo()
@@ -268,7 +268,7 @@ namespace DotNetCoreInvoker.Argument.Deserialize
             m_arItems = new List<Item>();
             m_nCount = 0;
             m_nBufferLength = 0;
-            m_pBufffer = null;
+            m_pBuffer = null;
             m_nBufferSize = 0;
             m_bIsSearchedChar = false;
         }
@@ -337,27 +337,27 @@ namespace DotNetCoreInvoker.Argument.Deserialize
         /// </summary>
         public byte[] GetBuffer()
         {
-            if (m_pBufffer != null)
+            if (m_pBuffer != null)
             {
                 if (m_nBufferSize < m_nBufferLength)
                 {
-                    m_pBufffer = new byte[m_nBufferLength];
+                    m_pBuffer = new byte[m_nBufferLength];
                     m_nBufferSize = m_nBufferLength;
                 }
             }
             else
             {
-                m_pBufffer = new byte[m_nBufferLength];
+                m_pBuffer = new byte[m_nBufferLength];
                 m_nBufferSize = m_nBufferLength;
             }
-            return m_pBufffer;
+            return m_pBuffer;
         }
 
         public void DeleteBuffer()
         {
-            if (m_pBufffer != null) 
+            if (m_pBuffer != null) 
             {
-                m_pBufffer = null;
+                m_pBuffer = null;
                 m_nBufferSize = 0;
             }
         }
