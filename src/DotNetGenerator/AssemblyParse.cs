@@ -21,7 +21,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 			try
 			{
 				types = assembly.GetExportedTypes();
-				model.ClassModels = ParseClasss(types);
+				model.ClassModels = ParseClasses(types);
 			}
 			catch (Exception)
 			{
@@ -36,7 +36,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 			return null;
 		}
 
-		private static List<ClassModel> ParseClasss(System.Type[] types)
+		private static List<ClassModel> ParseClasses(System.Type[] types)
 		{
 			if (types == null)
 			{
@@ -88,7 +88,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 							| BindingFlags.Static);
 
 				model.MethodModels = ParseMethods(methodInfos);
-				model.PropertyModels = ParsePropertys(propertyInfos);
+				model.PropertyModels = ParseProperties(propertyInfos);
 				model.EventModels = ParseEvents(eventInfos);
 
 				ret.Add(model);
@@ -162,7 +162,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 
 		}
 
-		private static List<PropertyModel> ParsePropertys(PropertyInfo[] propertyInfos)
+		private static List<PropertyModel> ParseProperties(PropertyInfo[] propertyInfos)
 		{
 			if (propertyInfos == null)
 			{
@@ -176,9 +176,9 @@ namespace DotNetCoreInvoker.DotNetGenerator
 					continue;
 				}
 
-				var indexs = propInfo.GetIndexParameters();
+				var indexes = propInfo.GetIndexParameters();
 				// Indexers are skipped; the host only gets or sets plain properties by name.
-				if (indexs.Length > 0)
+				if (indexes.Length > 0)
 					continue;
 
 				PropertyModel propModel = new PropertyModel();
@@ -287,19 +287,19 @@ namespace DotNetCoreInvoker.DotNetGenerator
 			if (type.IsGenericType)
 			{
 				model.IsGenericType = true;
-				var generaticType = type.GetGenericTypeDefinition();
-				var generaticArguments = type.GetGenericArguments();
+				var genericType = type.GetGenericTypeDefinition();
+				var genericArguments = type.GetGenericArguments();
 
 				// Removes the arity suffix from the generic name, the backtick plus its digits. For
 				// example "Dictionary`2" becomes "Dictionary". A type nested in a generic class has
 				// no suffix of its own and keeps its whole name.
-				string name = generaticType.Name;
+				string name = genericType.Name;
 				int count = name.IndexOf('`');
 				name = (count < 0) ? name : name.Substring(0, count);
 				model.Name = name;
-				model.Namespace = generaticType.Namespace;
+				model.Namespace = genericType.Namespace;
 				model.GenericArguments = new List<TypeModel>();
-				foreach (var item in generaticArguments)
+				foreach (var item in genericArguments)
 				{
 					TypeModel argumentModel = ParseType(item);
 					model.GenericArguments.Add(argumentModel);

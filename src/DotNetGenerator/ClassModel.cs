@@ -152,7 +152,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
         /// True only for a jagged byte array two levels deep (byte[][]); any multi-dimensional rank
         /// at any level gives false.
         /// </summary>
-        public bool IsByteTow()
+        public bool IsByteTwo()
         {
             if(GetArrayRankCount() > 0)
             {
