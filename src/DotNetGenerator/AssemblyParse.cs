@@ -13,9 +13,8 @@ namespace DotNetCoreInvoker.DotNetGenerator
 		public static AssemblyModel Parse(System.Reflection.Assembly assembly)
 		{
 			AssemblyModel model = new AssemblyModel();
-			string path = assembly.Location;
 			model.FullName = assembly.FullName;
-			model.FilePath = path;
+			model.FilePath = assembly.Location;
 
 			System.Type[] types;
 			try
@@ -121,8 +120,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 
 				MethodModel methodModel = new MethodModel();
 				methodModel.Name = methodInfo.Name;
-				var t = methodInfo.ReturnType;
-				methodModel.ReturnType = ParseType(t);
+				methodModel.ReturnType = ParseType(methodInfo.ReturnType);
 
 				ParameterInfo[] parameters = methodInfo.GetParameters();
 				methodModel.ParameterModels = ParseParameters(parameters);
@@ -153,8 +151,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 				model.Name = parInfo.Name;
 				model.IsByOut = parInfo.IsOut;
 				model.IsByIn = parInfo.IsIn;
-				var t = parInfo.ParameterType;
-				model.Type = ParseType(t);
+				model.Type = ParseType(parInfo.ParameterType);
 				ret.Add(model);
 			}
 
@@ -183,8 +180,7 @@ namespace DotNetCoreInvoker.DotNetGenerator
 
 				PropertyModel propModel = new PropertyModel();
 				propModel.Name = propInfo.Name;
-				var t = propInfo.PropertyType;
-				propModel.Type = ParseType(t);
+				propModel.Type = ParseType(propInfo.PropertyType);
 
 				// Non-public accessors are looked up as well but count only when public, so a
 				// property with a private setter is reported read-only.

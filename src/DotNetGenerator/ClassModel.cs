@@ -250,7 +250,6 @@ namespace DotNetCoreInvoker.DotNetGenerator
 
         private static string GetDotNetTypeName(TypeModel type)
         {
-            string name = type.Namespace + "." + type.Name;
             return type.Name;
         }
     }
