@@ -18,11 +18,11 @@ namespace PowerBuilder
         {
             // A new handler is created per call and not kept, so no state carries over between
             // triggered events.
-            PBEventHandler pbEven = new PBEventHandler();
+            PBEventHandler pbEventHandler = new PBEventHandler();
             // Both are passed as null because this overload has neither a parameter nor a return
             // value; any value the handler writes back is dropped.
             string eventParam = null, returnStr = null;
-            return pbEven.TriggerEvent(registeredObject, eventName, eventParam, ref returnStr);
+            return pbEventHandler.TriggerEvent(registeredObject, eventName, eventParam, ref returnStr);
         }
 
         /// <summary>
@@ -34,11 +34,11 @@ namespace PowerBuilder
         /// <returns>PB handle return code.</returns>
         public static int TriggerEvent(string registeredObject, string eventName, string eventParam)
         {
-            PBEventHandler pbEven = new PBEventHandler();
+            PBEventHandler pbEventHandler = new PBEventHandler();
             // Receives any value the event hands back, but the caller never sees it in this
             // overload.
             string returnStr = null;
-            return pbEven.TriggerEvent(registeredObject, eventName, eventParam, ref returnStr);
+            return pbEventHandler.TriggerEvent(registeredObject, eventName, eventParam, ref returnStr);
         }
 
         /// <summary>
@@ -50,11 +50,11 @@ namespace PowerBuilder
         /// <returns>PB handle return code.</returns>
         public static int TriggerEvent(string registeredObject, string eventName, ref string returnValue)
         {
-            PBEventHandler pbEven = new PBEventHandler();
+            PBEventHandler pbEventHandler = new PBEventHandler();
             // A null parameter is passed so this overload sends no event data; the caller's
             // returnValue is passed by ref and may be overwritten.
             string eventParam = null;
-            return pbEven.TriggerEvent(registeredObject, eventName, eventParam, ref returnValue);
+            return pbEventHandler.TriggerEvent(registeredObject, eventName, eventParam, ref returnValue);
         }
 
         /// <summary>
@@ -67,10 +67,10 @@ namespace PowerBuilder
         /// <returns>PB handle return code.</returns>
         public static int TriggerEvent(string registeredObject, string eventName, string eventParam, ref string returnValue)
         {
-            PBEventHandler pbEven = new PBEventHandler();
+            PBEventHandler pbEventHandler = new PBEventHandler();
             // returnValue is passed straight through by ref, so whatever the handler writes
             // becomes the caller's value.
-            return pbEven.TriggerEvent(registeredObject, eventName, eventParam, ref returnValue);
+            return pbEventHandler.TriggerEvent(registeredObject, eventName, eventParam, ref returnValue);
         }
 
     }
