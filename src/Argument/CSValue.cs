@@ -1345,12 +1345,12 @@ namespace DotNetCoreInvoker.Argument
 
                 // The comparisons use the short Name, so a user type in another namespace that
                 // happens to be named "Decimal" or "String" matches these branches too.
-                string strFullName = tElementType.Name;
-                if (strFullName.Equals("DateTime"))
+                string strName = tElementType.Name;
+                if (strName.Equals("DateTime"))
                 {
                     return EnumPBValueType.eDATETIME_TYPE;
                 }
-                if (strFullName.Equals("Byte"))
+                if (strName.Equals("Byte"))
                 {
                     // m_nPBType is still the value set before SetCSType reassigns it. That is what
                     // lets an earlier InitWithBlob (eBINARY_TYPE) survive a later SetValue of a
@@ -1371,53 +1371,53 @@ namespace DotNetCoreInvoker.Argument
                         return EnumPBValueType.eBYTE_TYPE;
                     }
                 }
-                if (strFullName.Equals("Char"))
+                if (strName.Equals("Char"))
                 {
                     return EnumPBValueType.eCHAR_TYPE;
                 }
-                if (strFullName.Equals("Int16"))
+                if (strName.Equals("Int16"))
                 {
                     return EnumPBValueType.eINT_TYPE;
                 }
-                if (strFullName.Equals("UInt16"))
+                if (strName.Equals("UInt16"))
                 {
                     return EnumPBValueType.eUINT_TYPE;
                 }
-                if (strFullName.Equals("Int32"))
+                if (strName.Equals("Int32"))
                 {
                     return EnumPBValueType.eLONG_TYPE;
                 }
-                if (strFullName.Equals("UInt32"))
+                if (strName.Equals("UInt32"))
                 {
                     return EnumPBValueType.eULONG_TYPE;
                 }
-                if (strFullName.Equals("Int64"))
+                if (strName.Equals("Int64"))
                 {
                     return EnumPBValueType.eLONGLONG_TYPE;
                 }
                 // UInt64 has no unsigned host counterpart in this mapping, so it shares
                 // eLONGLONG_TYPE with Int64.
-                if (strFullName.Equals("UInt64"))
+                if (strName.Equals("UInt64"))
                 {
                     return EnumPBValueType.eLONGLONG_TYPE;
                 }
-                if (strFullName.Equals("Single"))
+                if (strName.Equals("Single"))
                 {
                     return EnumPBValueType.eFLOAT_TYPE;
                 }
-                if (strFullName.Equals("Double"))
+                if (strName.Equals("Double"))
                 {
                     return EnumPBValueType.eDOUBLE_TYPE;
                 }
-                if (strFullName.Equals("Decimal"))
+                if (strName.Equals("Decimal"))
                 {
                     return EnumPBValueType.eDEC_TYPE;
                 }
-                if (strFullName.Equals("String"))
+                if (strName.Equals("String"))
                 {
                     return EnumPBValueType.eSTRING_TYPE;
                 }
-                if (strFullName.Equals("Boolean"))
+                if (strName.Equals("Boolean"))
                 {
                     return EnumPBValueType.eBOOL_TYPE;
                 }
