@@ -1522,12 +1522,12 @@ namespace DotNetCoreInvoker.Argument
             object result = null;
             if (objValue != null)
             {
-                Type conVert = typConvert;
-                if (conVert.IsByRef)
-                    conVert = typConvert.GetElementType();
+                Type typEnum = typConvert;
+                if (typEnum.IsByRef)
+                    typEnum = typConvert.GetElementType();
                 // Enum.ToObject accepts any integral value, including one with no named member. A
                 // Double or other number is first rounded to an integral value.
-                result = System.Enum.ToObject(conVert, System.Convert.ToInt64(objValue));
+                result = System.Enum.ToObject(typEnum, System.Convert.ToInt64(objValue));
             }
             return result;
         }
