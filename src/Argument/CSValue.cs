@@ -1012,14 +1012,14 @@ namespace DotNetCoreInvoker.Argument
             return bReturn;
         }
 
-        public void InitWithDate(object strDate, bool bIsRef)
+        public void InitWithDate(object dtDate, bool bIsRef)
         {
             // Date, Time and DateTime all hold a System.DateTime and differ only in the tag set by
             // ResetValue. GetPBType and the type string still report all three as datetime.
-            if (strDate.GetType() == typeof(System.DateTime) || strDate.GetType() == typeof(System.Nullable<System.DateTime>))
+            if (dtDate.GetType() == typeof(System.DateTime) || dtDate.GetType() == typeof(System.Nullable<System.DateTime>))
             {
                 ResetValue(EnumPBValueType.eDATE_TYPE, bIsRef);
-                m_objValue = strDate;
+                m_objValue = dtDate;
                 if (m_objValue != null)
                 {
                     m_tCSType = m_objValue.GetType();
@@ -1027,12 +1027,12 @@ namespace DotNetCoreInvoker.Argument
             }
         }
 
-        public bool GetDate(ref object strDate)
+        public bool GetDate(ref object dtDate)
         {
             bool bReturn = false;
             if (EnumPBValueType.eDATE_TYPE == m_nPBType)
             {
-                strDate = m_objValue;
+                dtDate = m_objValue;
                 bReturn = true;
             }
             return bReturn;
@@ -1088,14 +1088,14 @@ namespace DotNetCoreInvoker.Argument
             return bReturn;
         }
 
-        public void InitWithTime(object strTime, bool bIsRef)
+        public void InitWithTime(object dtTime, bool bIsRef)
         {
-            if (strTime.GetType() == typeof(System.DateTime) || strTime.GetType() == typeof(System.Nullable<System.DateTime>))
+            if (dtTime.GetType() == typeof(System.DateTime) || dtTime.GetType() == typeof(System.Nullable<System.DateTime>))
             {
                 // Time values use the same DateTime type as Date, and only this tag tells them
                 // apart.
                 ResetValue(EnumPBValueType.eTIME_TYPE, bIsRef);
-                m_objValue = strTime;
+                m_objValue = dtTime;
                 if (m_objValue != null)
                 {
                     m_tCSType = m_objValue.GetType();
@@ -1103,12 +1103,12 @@ namespace DotNetCoreInvoker.Argument
             }
         }
 
-        public bool GetTime(ref object strTime)
+        public bool GetTime(ref object dtTime)
         {
             bool bReturn = false;
             if (EnumPBValueType.eTIME_TYPE == m_nPBType)
             {
-                strTime = m_objValue;
+                dtTime = m_objValue;
                 bReturn = true;
             }
             return bReturn;
@@ -1164,13 +1164,13 @@ namespace DotNetCoreInvoker.Argument
             return bReturn;
         }
 
-        public void InitWithDateTime(object strDateTime, bool bIsRef)
+        public void InitWithDateTime(object dtDateTime, bool bIsRef)
         {
-            if (strDateTime.GetType() == typeof(System.DateTime) || strDateTime.GetType() == typeof(System.Nullable<System.DateTime>))
+            if (dtDateTime.GetType() == typeof(System.DateTime) || dtDateTime.GetType() == typeof(System.Nullable<System.DateTime>))
             {
                 // This is the same DateTime input as Date and Time, but tagged eDATETIME_TYPE.
                 ResetValue(EnumPBValueType.eDATETIME_TYPE, bIsRef);
-                m_objValue = strDateTime;
+                m_objValue = dtDateTime;
                 if (m_objValue != null)
                 {
                     m_tCSType = m_objValue.GetType();
@@ -1178,12 +1178,12 @@ namespace DotNetCoreInvoker.Argument
             }
         }
 
-        public bool GetDateTime(ref object strDateTime)
+        public bool GetDateTime(ref object dtDateTime)
         {
             bool bReturn = false;
             if (EnumPBValueType.eDATETIME_TYPE == m_nPBType)
             {
-                strDateTime = m_objValue;
+                dtDateTime = m_objValue;
                 bReturn = true;
             }
             return bReturn;

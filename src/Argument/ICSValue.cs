@@ -92,23 +92,20 @@ namespace DotNetCoreInvoker.Argument
         bool GetDecimalOneDimensionalArray(ref object arrayValue);
         void InitWithDecimalTwoDimensionalArray(object arrayValue, uint lRows, uint lCols, bool bIsRef);
         bool GetDecimalTwoDimensionalArray(ref object arrayValue, ref uint lRows, ref uint lCols);
-        /// <summary>
-        /// Date and time values are passed in as objects whose parameters are named as strings.
-        /// </summary>
-        void InitWithDate(object strDate, bool bIsRef);
-        bool GetDate(ref object strDate);
+        void InitWithDate(object dtDate, bool bIsRef);
+        bool GetDate(ref object dtDate);
         void InitWithDateOneDimensionalArray(object arrayValue, bool bIsRef);
         bool GetDateOneDimensionalArray(ref object arrayValue);
         void InitWithDateTwoDimensionalArray(object arrayValue, uint lRows, uint lCols, bool bIsRef);
         bool GetDateTwoDimensionalArray(ref object arrayValue, ref uint lRows, ref uint lCols);
-        void InitWithTime(object strTime, bool bIsRef);
-        bool GetTime(ref object strTime);
+        void InitWithTime(object dtTime, bool bIsRef);
+        bool GetTime(ref object dtTime);
         void InitWithTimeOneDimensionalArray(object arrayValue, bool bIsRef);
         bool GetTimeOneDimensionalArray(ref object arrayValue);
         void InitWithTimeTwoDimensionalArray(object arrayValue, uint lRows, uint lCols, bool bIsRef);
         bool GetTimeTwoDimensionalArray(ref object arrayValue, ref uint lRows, ref uint lCols);
-        void InitWithDateTime(object strDateTime, bool bIsRef);
-        bool GetDateTime(ref object strDateTime);
+        void InitWithDateTime(object dtDateTime, bool bIsRef);
+        bool GetDateTime(ref object dtDateTime);
         void InitWithDateTimeOneDimensionalArray(object arrayValue, bool bIsRef);
         bool GetDateTimeOneDimensionalArray(ref object arrayValue);
         void InitWithDateTimeTwoDimensionalArray(object arrayValue, uint lRows, uint lCols, bool bIsRef);
