@@ -55,15 +55,15 @@ namespace DotNetCoreInvoker.DotNetAssembly
                     m_strCurrentAssemblyPath = m_assembly.Location;
                 }
             }
-            catch (System.IO.FileNotFoundException faultEx)
+            catch (System.IO.FileNotFoundException fileNotFoundEx)
             {
                 lRet = -2;
-                HandleErrorText(faultEx);
+                HandleErrorText(fileNotFoundEx);
             }
-            catch (System.BadImageFormatException fileMisFaultEx)
+            catch (System.BadImageFormatException badImageEx)
             {
                 lRet = -3;
-                HandleErrorText(fileMisFaultEx);
+                HandleErrorText(badImageEx);
             }
             catch (Exception errorEx)
             {
